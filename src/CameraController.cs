@@ -453,6 +453,8 @@ public class CameraController : MonoBehaviour
 
     public void TeleportTo(Vector3 position)
     {
+        targetPosition = position;
+        rb.position = position;
     }
     
     // Stop inertia on collision and let the camera pass through objects it is moving away from

@@ -193,6 +193,13 @@ public class AnalyticsConfig
 
 // Enum and helper class 
 
+public enum Environment
+{
+    [EnumMember(Value = "development")] Development,
+    [EnumMember(Value = "staging")] Staging,
+    [EnumMember(Value = "production")] Production
+}
+
 public static class EnumExtensions
 {
     public static string GetStringValue(this Environment value)

@@ -8,3 +8,9 @@ public class CreateWorkspacePayload
     [JsonPropertyName("workspace")]
     public CreateWorkspace Workspace { get; set; }
 }
+
+public class CreateWorkspace
+{
+    [JsonPropertyName("traceparent")]
+    public string Traceparent { get; set; }
+}

@@ -8,3 +8,12 @@ public class InstallAppPayload
     [JsonPropertyName("app")]
     public InstallApp App { get; set; }
 }
+
+public class InstallApp
+{
+    [JsonPropertyName("id")]
+    public string Id { get; set; }
+
+    [JsonPropertyName("traceparent")]
+    public string Traceparent { get; set; }
+}

@@ -8,3 +8,12 @@ public class ResumeAppPayload
     [JsonPropertyName("app")]
     public ResumeApp App { get; set; }
 }
+
+public class ResumeApp
+{
+    [JsonPropertyName("id")]
+    public string Id { get; set; }
+
+    [JsonPropertyName("traceparent")]
+    public string Traceparent { get; set; }
+}

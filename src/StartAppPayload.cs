@@ -8,3 +8,15 @@ public class StartAppPayload
     [JsonPropertyName("app")]
     public StartApp App { get; set; }
 }
+
+public class StartApp
+{
+    [JsonPropertyName("id")]
+    public string Id { get; set; }
+
+    [JsonPropertyName("workspace_id")]
+    public string WorkspaceId { get; set; }
+
+    [JsonPropertyName("traceparent")]
+    public string Traceparent { get; set; }
+}

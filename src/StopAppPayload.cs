@@ -8,3 +8,12 @@ public class StopAppPayload
     [JsonPropertyName("app")]
     public StopApp App { get; set; }
 }
+
+public class StopApp
+{
+    [JsonPropertyName("id")]
+    public string Id { get; set; }
+
+    [JsonPropertyName("traceparent")]
+    public string Traceparent { get; set; }
+}

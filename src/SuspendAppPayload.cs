@@ -8,3 +8,12 @@ public class SuspendAppPayload
     [JsonPropertyName("app")]
     public SuspendApp App { get; set; }
 }
+
+public class SuspendApp
+{
+    [JsonPropertyName("id")]
+    public string Id { get; set; }
+
+    [JsonPropertyName("traceparent")]
+    public string Traceparent { get; set; }
+}

@@ -8,3 +8,12 @@ public class UpdateAppPayload
     [JsonPropertyName("app")]
     public UpdateApp App { get; set; }
 }
+
+public class UpdateApp
+{
+    [JsonPropertyName("id")]
+    public string Id { get; set; }
+
+    [JsonPropertyName("traceparent")]
+    public string Traceparent { get; set; }
+}

@@ -9,3 +9,9 @@ public class UpdateWorkspacePayload
     public UpdateWorkspace Workspace { get; set; }
 
 }
+
+public class UpdateWorkspace
+{
+    [JsonPropertyName("traceparent")]
+    public string Traceparent { get; set; }
+}

@@ -1,0 +1,4 @@
+public enum ZoomState
+{
+    ZoomIdle, ZoomIn, ZoomOut
+}

@@ -133,6 +133,7 @@ public class AppStore
 
     public long Subscribe(WebSocket socket)
     {
+        lock (this) Calls.Add("subscribe");
         lock (subscribers) return (subscribers[socket] = (++nextSubscription, new SemaphoreSlim(1))).Number;
     }
 

@@ -205,8 +205,8 @@ public class CameraController : MonoBehaviour
                 if (Mathf.Abs(scroll.y) > 0.01f) // Input threshold
                 {
                     scrollVelocity += scroll;
-                    // Negated so a wheel scroll of positive y counts as a zoom out in zoomState.
-                    SetZoomState(scroll.y * -1);
+                    // A positive wheel scroll moves the camera forward, so it counts as a zoom in.
+                    SetZoomState(scroll.y);
 
                     if (lastZoom < 0 && playerCollider.enabled == false) 
                         playerCollider.enabled = true;

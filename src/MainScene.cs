@@ -105,6 +105,7 @@ public static class MainScene
         PortalCamera portalCamera = portalCameraObject.AddComponent<PortalCamera>();
         portalCamera.portal = receiver.transform;
         portalCamera.otherPortal = portal.transform;
+        // A private serialized field, which in the editor the inspector sets.
         typeof(PortalCamera).GetField("portalEntity", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(portalCamera, portalEntity);
 
         // The up axis points back along the crossing, so the crossing side gives a negative dot.

@@ -88,6 +88,7 @@ public class StartupTests
     [Fact]
     public void SettingsFirstRunCopiesDefaultGettersFillEnvironmentAndUpdateWritesFile()
     {
+        string bundled = File.ReadAllText(BundledConfig);
         string home = Directory.CreateTempSubdirectory("home").FullName;
         string previousHome = System.Environment.GetEnvironmentVariable("HOME");
         System.Environment.SetEnvironmentVariable("HOME", home);
@@ -95,7 +96,7 @@ public class StartupTests
         {
             var configuration = (Configuration)Activator.CreateInstance(typeof(Configuration), true);
             string file = Path.Combine(home, "appstore", "AppStorage", "config.json");
-            Assert.Equal(File.ReadAllText(BundledConfig), File.ReadAllText(file));
+            Assert.Equal(bundled, File.ReadAllText(file));
             Assert.Equal(global::Environment.Production, configuration.GetEnvironment());
             Assert.Equal("http://localhost:5710/releases/production/desktop", configuration.GetReleaseUrl());
             Assert.Equal("1.0.0", configuration.GetAppVersion());

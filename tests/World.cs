@@ -40,6 +40,7 @@ public static class World
         Directory.CreateDirectory(settings);
         File.WriteAllText(Path.Combine(settings, "config.json"),
             File.ReadAllText(BundledConfig).Replace("http://localhost:5710", Url).Replace("ws://localhost:5710", Url.Replace("http", "ws")));
+        _ = Configuration.Instance;
         Service = AppStoreService.StartAsync(Url).Result;
         Application.logMessageReceivedThreaded += (message, _, _) => Logs.Enqueue(message);
     }

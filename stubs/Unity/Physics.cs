@@ -119,7 +119,7 @@ namespace UnityEngine
         public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hit, int layerMask = DefaultRaycastLayers) =>
             Cast(start, (end - start).normalized, (end - start).magnitude, layerMask, out hit);
 
-        static IEnumerable<Collider> Colliders() =>
+        static List<Collider> Colliders() =>
             Scene.objects.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<Collider>().Where(c => c.enabled).ToList();
 
         /// <summary>Nearest box in front of the origin; a ray that starts inside a box does not hit it.</summary>
@@ -158,15 +158,15 @@ namespace UnityEngine
         /// <summary>One fixed step: trigger enter/exit and collision stay for every rigidbody's colliders.</summary>
         internal static void Simulate()
         {
-            var colliders = Colliders().ToList();
+            List<Collider> colliders = Colliders();
             var now = new HashSet<(Collider, Collider)>();
-            foreach (Collider own in colliders.Where(c => c.GetComponent<Rigidbody>() is not null))
+            foreach (Collider own in colliders)
             {
-                Rigidbody rb = own.GetComponent<Rigidbody>();
+                if (own.GetComponent<Rigidbody>() is not Rigidbody rb) continue;
                 Bounds a = own.bounds;
                 foreach (Collider other in colliders)
                 {
-                    if (other.attachedRigidbody == rb || !a.Intersects(other.bounds)) continue;
+                    if (!a.Intersects(other.bounds) || other.attachedRigidbody == rb) continue;
                     if (own.isTrigger || other.isTrigger) now.Add((own, other));
                     else SendAll(own.gameObject, "OnCollisionStay", new Collision { collider = other, contacts = new[] { Contact(a, other.bounds) } });
                 }

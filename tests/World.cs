@@ -64,6 +64,8 @@ public static class World
         client?.SetAutoReconnect(false);
         client?.Disconnect();
         Host.ClearScene();
+        // Nothing starts a request once the scene is gone; one still on its way must not reach the next test's store.
+        SpinWait.SpinUntil(() => Host.RequestsInFlight == 0, 5000);
         if (resetStore) Store.Load(AppStoreService.DataFile);
         SetMagnificationDelta(0);
         SetPanDelta(0, 0);

@@ -184,6 +184,7 @@ namespace UnityEngine.Networking
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             var operation = new UnityWebRequestAsyncOperation();
+            System.Threading.Interlocked.Increment(ref Host.requestsInFlight);
             Task.Run(async () =>
             {
                 try
@@ -207,7 +208,11 @@ namespace UnityEngine.Networking
                     result = Result.ConnectionError;
                     error = "Cannot connect to destination host: " + e.Message;
                 }
-                finally { operation.isDone = true; }
+                finally
+                {
+                    operation.isDone = true;
+                    System.Threading.Interlocked.Decrement(ref Host.requestsInFlight);
+                }
             });
             return operation;
         }

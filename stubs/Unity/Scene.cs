@@ -63,6 +63,10 @@ namespace UnityEngine
     {
         public static bool HasQuit { get; internal set; }
 
+        /// <summary>UnityWebRequests sent and not yet answered.</summary>
+        public static int RequestsInFlight => requestsInFlight;
+        internal static int requestsInFlight;
+
         /// <summary>Runs the assembly's [RuntimeInitializeOnLoadMethod] methods on the frame thread.</summary>
         public static void RunStartMethods(Assembly assembly)
         {

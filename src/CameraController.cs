@@ -145,6 +145,10 @@ public class CameraController : MonoBehaviour
                     // reading trackpad deltas.
                     SetTrackpadPluginRunningState(false);
                 }
+                else
+                {
+                    SetTrackpadPluginRunningState(true);
+                }
             }
             else
             {

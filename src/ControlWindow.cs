@@ -73,9 +73,10 @@ public class ControlWindow : MonoBehaviour
             windowEntity.controlWindow.controlWindowUi.SetDefaultButtons();
             windowEntity.transform.localScale = previousWindowScale;
             windowEntity.transform.position = previousWindowPosition;
+            controlHeaderState.isFullScreen = false;
         }
-        // Runs after the flag flip on entry but with the flag unchanged on exit, so it picks
-        // one-scale on entry and the snapshots on exit.
+        // Runs after the flag is set on entry and cleared on exit, so it picks one-scale on entry
+        // and the snapshots on exit.
         SetUiScale();
     }
 

@@ -127,7 +127,7 @@ public class TrackpadWindowRules : MonoBehaviour
             
             // The depth is restored over several steps because other code may still move the
             // window after it is released.
-            StartCoroutine(WaitForOldPosition(activeWindow));
+            StartCoroutine(WaitForOldPosition(activeWindow, positionZ));
             // Colliders come back after 0.25 s, so the release click is not taken as a new hit on
             // the same window.
             StartCoroutine(SetCollider(activeWindow, true));
@@ -151,17 +151,17 @@ public class TrackpadWindowRules : MonoBehaviour
         
     }
 
-    private IEnumerator WaitForOldPosition(WindowEntity window) {
+    private IEnumerator WaitForOldPosition(WindowEntity window, float oldPositionZ) {
         while (window != null)
         {
-            // Flooring means any depth in the same whole unit as positionZ ends the loop; the loop
-            // also ends if the window is destroyed.
-            if (Mathf.FloorToInt(window.transform.position.z) == Mathf.FloorToInt(positionZ))
+            // Flooring means any depth in the same whole unit as oldPositionZ ends the loop; the
+            // loop also ends if the window is destroyed.
+            if (Mathf.FloorToInt(window.transform.position.z) == Mathf.FloorToInt(oldPositionZ))
             {
                 break;
             }
 
-            window.transform.position = new Vector3(window.transform.position.x, window.transform.position.y, positionZ);
+            window.transform.position = new Vector3(window.transform.position.x, window.transform.position.y, oldPositionZ);
             yield return new WaitForSeconds(0.1f);
         }
     }

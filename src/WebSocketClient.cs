@@ -257,7 +257,7 @@ public class WebSocketClient : MonoBehaviour
                             var type = messageObject.Params.Result.Type;
                             var url = messageObject.Params.Result.Url;
                             // Assumes action is present; a missing action throws and is handled by
-                            // the outer catch, which reconnects.
+                            // the outer catch, which reads on while the socket is open.
                             Debug.Log($"Action: {action.ToUpper()}, ID: {id}, Active: {active}, Position: {position}, Coordinates: {string.Join(",", coordinates ?? Array.Empty<float>())}, Size: {string.Join(",", size ?? Array.Empty<float>())}, Content Resolution: {string.Join(",", contentResolution ?? Array.Empty<int>())}, Type: {type}, URL: {url}");
                             // Taken on the worker thread, so the queued handlers act on the window
                             // active when the message arrived.
@@ -397,6 +397,10 @@ public class WebSocketClient : MonoBehaviour
                 {
                     Debug.LogError("Failed to track unexpected WebSocket error: " + trackEx.Message);
                 }
+
+                // A socket still open is read on, since ConnectAsync would keep it and start no
+                // new receive loop.
+                if (_client != null && _client.State == WebSocketState.Open) continue;
                 
                 // Attempt reconnection for unexpected errors
                 if (_autoReconnect && _serverUri != null)

@@ -51,7 +51,8 @@ public class WindowEntity : MonoBehaviour
 
     /// <summary>
     /// Builds a fresh settings object from the current transform and title. Empty id or url keeps
-    /// the stored one; appId is only set while none is stored; resolution defaults to 1920x1080.
+    /// the stored one; appId is only set while none is stored; a null resolution keeps the stored
+    /// one, or is 1920x1080 when none is stored.
     /// </summary>
     public void SetWindowSettings(WindowEntity windowEntity, string workspaceId = "", string appId = "", string id = "", int[] contentResolution = null, string url = "", bool isLoaded = false)
     {
@@ -62,7 +63,7 @@ public class WindowEntity : MonoBehaviour
             guid = id == "" ? windowEntity.windowSettings.guid : id,
             position = new float[] { windowEntity.transform.position.x, windowEntity.transform.position.y, windowEntity.transform.position.z },
             scale = new float[] { windowEntity.transform.localScale.x, windowEntity.transform.localScale.y, windowEntity.transform.localScale.z },
-            contentResolution = contentResolution ?? new int[] { 1920, 1080 },
+            contentResolution = contentResolution ?? windowEntity.windowSettings.contentResolution ?? new int[] { 1920, 1080 },
             url = url == "" ? windowEntity.windowSettings.url : url,
             title = windowEntity.headerEntity.title.text
         };

@@ -190,6 +190,22 @@ public class CameraTests
     }
 
     [Fact]
+    public void PointerOnActiveWindowsPageStopsTrackpadPluginAndOnAnotherWindowsPageStartsIt()
+    {
+        GameManager gameManager = Start();
+        WindowEntity other = OpenWindow();
+        WindowEntity active = OpenWindow();
+        Select(active);
+
+        PointAt(active.transform.position);
+        Frames(1);
+        Assert.False(IsTrackpadPluginRunning());
+        PointAt(other.transform.position + new Vector3(-7.5f, 4, 0));
+        Frames(1);
+        Assert.True(IsTrackpadPluginRunning());
+    }
+
+    [Fact]
     public void TrackpadGesturesLogsAChangedPinchOnceAndThePanEveryFrame()
     {
         GameManager gameManager = Start(waitForStartup: false);

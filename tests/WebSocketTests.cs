@@ -22,12 +22,14 @@ public class WebSocketTests
     }
 
     [Fact]
-    public void NonJsonMessageIsLoggedAndInitThenStoresItsIdOnActiveWindow()
+    public void NonJsonAndActionlessMessagesAreLoggedAndInitThenStoresItsIdOnActiveWindow()
     {
         var (_, window) = StartWithActiveWindow();
 
         Notify("not json");
         RunUntil(() => Logs.Any(l => l.StartsWith("Deserialization error")));
+        Notify(new { id = "no-action" });
+        RunUntil(() => Logs.Any(l => l.StartsWith("Unexpected error in WebSocket receive loop")));
         Notify(new { action = "init", id = "portfolio-7" });
 
         RunUntil(() => window.websocketId == "portfolio-7");

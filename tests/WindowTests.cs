@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -104,6 +105,22 @@ public class WindowTests
     }
 
     [Fact]
+    public void SelectingAnotherWindowPutsTheReleasedWindowBackAtItsOwnDepth()
+    {
+        GameManager gameManager = Start();
+        WindowEntity back = OpenWindow();
+        WindowEntity front = OpenWindow();
+        float backZ = back.transform.position.z;
+        Select(back);
+        Frames(1);
+
+        // Between the release's second depth step (0.1 s) and the colliders coming back (0.25 s).
+        Select(front);
+        Frames(8);
+        Assert.Equal(backZ, back.transform.position.z, 3);
+    }
+
+    [Fact]
     public void HeaderIconsShowHoverThenDefaultOrSelectedWhileTheWindowIsActive()
     {
         Start();
@@ -151,6 +168,14 @@ public class WindowTests
         Click(fullScreen);
         RunUntil(() => !gameManager.controlHeaderState.isFullScreen && window.transform.position == position);
         Assert.False(window.webviewController.webViewPrefab.ClickingEnabled);
+
+        // A wheel turn releases the selected window with a save; full screen is entered before that save returns.
+        Select(window);
+        Scroll(1);
+        Click(fullScreen);
+        Frames(30);
+        Click(fullScreen);
+        RunUntil(() => !gameManager.controlHeaderState.isFullScreen);
     }
 
     [Fact]
@@ -194,6 +219,17 @@ public class WindowTests
         window.webviewController.webViewPrefab.WebView.LoadUrl("http://localhost:5710/apps/portfolio-tracker/holdings");
 
         RunUntil(() => SavedSettings(gameManager, window)?.GetProperty("url").GetString() == "http://localhost:5710/apps/portfolio-tracker/holdings");
+
+        // A window saved with another resolution keeps it through a navigation.
+        lock (Store) SavedWorkspace(gameManager).WindowStates.Single()["settings"]["contentResolution"] = new JsonArray(1280, 720);
+        gameManager = Start(resetStore: false);
+        RunUntil(() => gameManager.instantiateWindowController.windows.Count == 1);
+        window = gameManager.instantiateWindowController.windows[0];
+        RunUntil(() => window.webviewController.webViewPrefab.WebView != null);
+        Frames(2);
+        window.webviewController.webViewPrefab.WebView.LoadUrl(AppUrl);
+        RunUntil(() => SavedSettings(gameManager, window)?.GetProperty("url").GetString() == AppUrl);
+        Assert.Equal("[1280,720]", SavedSettings(gameManager, window)?.GetProperty("contentResolution").GetRawText());
     }
 
     [Fact]

@@ -25,6 +25,7 @@ public static class World
     [DllImport("UnityTrackpadPlugin")] public static extern void SetMagnificationDelta(float value);
     [DllImport("UnityTrackpadPlugin")] public static extern void SetPanDelta(float x, float y);
     [DllImport("UnityTrackpadPlugin")] public static extern void SetMouseScrollDeltaY(float value);
+    [DllImport("UnityTrackpadPlugin")] public static extern bool IsTrackpadPluginRunning();
 
     public const string AppId = "5d1c7f4e-2b9a-4c1e-9a57-3f6e8b2d4a10";
     public static readonly string Url;

@@ -192,7 +192,7 @@ public class CameraTests
     [Fact]
     public void PointerOnActiveWindowsPageStopsTrackpadPluginAndOnAnotherWindowsPageStartsIt()
     {
-        GameManager gameManager = Start();
+        Start();
         WindowEntity other = OpenWindow();
         WindowEntity active = OpenWindow();
         Select(active);

@@ -107,7 +107,7 @@ public class WindowTests
     [Fact]
     public void SelectingAnotherWindowPutsTheReleasedWindowBackAtItsOwnDepth()
     {
-        GameManager gameManager = Start();
+        Start();
         WindowEntity back = OpenWindow();
         WindowEntity front = OpenWindow();
         float backZ = back.transform.position.z;

@@ -212,7 +212,7 @@ public class CameraController : MonoBehaviour
                     // A positive wheel scroll moves the camera forward, so it counts as a zoom in.
                     SetZoomState(scroll.y);
 
-                    if (lastZoom < 0 && playerCollider.enabled == false) 
+                    if (scroll.y < 0 && playerCollider.enabled == false) 
                         playerCollider.enabled = true;
                 }
 

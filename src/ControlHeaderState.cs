@@ -30,6 +30,12 @@ public class ControlHeaderState : MonoBehaviour
             ControlWindow controlWindow = hit.collider.GetComponent<ControlWindow>();
             if (currentWindowEntity != controlWindow.windowEntity)
             {
+                // A header left straight for another one gets the icons that leaving it gives.
+                if (currentWindowEntity != null)
+                {
+                    if (currentWindowEntity == gameManager.activeWindow) currentWindowEntity.controlWindow.controlWindowUi.SetSelectedButtons();
+                    else currentWindowEntity.controlWindow.controlWindowUi.SetDefaultButtons();
+                }
                 currentWindowEntity = controlWindow.windowEntity;
             }
             if (controlWindow != null && controlWindow.controlWindowUi.controlWindowState != ControlWindowState.Hovered)
@@ -39,9 +45,9 @@ public class ControlHeaderState : MonoBehaviour
         }
         else if (currentWindowEntity != null)
         {
-            // When a window is active for either input mode, leaving keeps selected icons and also
-            // keeps currentWindowEntity, so this branch runs each frame.
-            if (gameManager.activeWindow != null) 
+            // When the window left is active for either input mode, leaving keeps selected icons and
+            // also keeps currentWindowEntity, so this branch runs each frame.
+            if (gameManager.activeWindow == currentWindowEntity) 
             {
                 if (gameManager.trackpadWindowRules.activeWindow != null || 
                     gameManager.mouseWindowRules.activeWindow != null

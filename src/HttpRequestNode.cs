@@ -20,9 +20,8 @@ public class HttpRequestNode : MonoBehaviour
     }
 
     /// <summary>
-    /// Resolves with the response whose id matches this request. It throws when the transport fails
-    /// or the send itself raises. If the body cannot be parsed or its id does not match, the
-    /// returned task never completes.
+    /// Resolves with the response whose id matches this request. It throws when the transport fails,
+    /// the send itself raises, or the body cannot be parsed or its id does not match.
     /// </summary>
     public async Task<JsonRpcResponse> SendJsonRpcRequestAsync(string method, object parameters = null)
     {
@@ -82,12 +81,13 @@ public class HttpRequestNode : MonoBehaviour
                         Debug.LogError($"Failed to track HTTP request error: {trackingError.Message}");
                     }
 
-                    // The callback for this id is not removed here, so it stays in the dictionary.
                     tcs.SetException(new System.Exception($"HTTP request failed: {request1.error}"));
                 }
                 else
                 {
                     OnRequestCompleted(request1, request1.downloadHandler.text, request1.responseCode);
+                    // A body that completed no callback fails the caller instead of leaving it waiting.
+                    tcs.TrySetException(new System.Exception($"No JSON-RPC response for request ID: {requestId}"));
                 }
             }
         }
@@ -106,6 +106,8 @@ public class HttpRequestNode : MonoBehaviour
             tcs.SetException(ex);
         }
 
+        // A request that failed or got no matching response leaves no callback behind.
+        _callbacks.Remove(requestId);
         return await tcs.Task;
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json;
@@ -39,20 +40,27 @@ public class WebSocketClient : MonoBehaviour
     /// </summary>
     public async Task ConnectAsync(string serverAddress)
     {
-        // Prevent multiple simultaneous connection attempts
-        if (_isConnecting)
+        // Prevent multiple simultaneous connection attempts; the receive loop's worker thread and
+        // the main thread can both get here, so the flag is checked and set under a lock.
+        lock (this)
         {
-            Debug.Log("Connection attempt already in progress. Skipping.");
-            return;
+            if (_isConnecting)
+            {
+                Debug.Log("Connection attempt already in progress. Skipping.");
+                return;
+            }
+            
+            // Parsed before the flag is set, so a malformed address leaves later calls free to run.
+            _serverUri = new Uri(serverAddress);
+            _isConnecting = true;
         }
         
-        _isConnecting = true;
-        _serverUri = new Uri(serverAddress);
-        
-        // Create a new client if the existing one isn't valid
+        // Create a new client if the existing one isn't valid; one that is closing can't connect again.
         if (_client == null || 
             _client.State == WebSocketState.Closed || 
-            _client.State == WebSocketState.Aborted)
+            _client.State == WebSocketState.Aborted ||
+            _client.State == WebSocketState.CloseReceived ||
+            _client.State == WebSocketState.CloseSent)
         {
             _client = new ClientWebSocket();
             Debug.Log("Created new WebSocket client instance.");
@@ -222,8 +230,9 @@ public class WebSocketClient : MonoBehaviour
     }
     
     /// <summary>
-    /// Reads until the socket leaves Open. Each text message must fit the 1024-byte buffer; only
-    /// the first frame of longer messages is read.
+    /// Reads until the socket leaves Open. A text message longer than the 1024-byte buffer is read
+    /// in parts and decoded whole. A close from the service is acknowledged and, with
+    /// auto-reconnect on, followed by a reconnect.
     /// </summary>
     private async Task ReceiveMessagesAsync()
     {
@@ -233,10 +242,28 @@ public class WebSocketClient : MonoBehaviour
             try
             {
                 WebSocketReceiveResult result = await _client.ReceiveAsync(buffer, _cts.Token);
+                if (result.MessageType == WebSocketMessageType.Close)
+                {
+                    await _client.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
+                    if (_autoReconnect && _serverUri != null)
+                    {
+                        Debug.Log("WebSocket closed by the server. Attempting to reconnect...");
+                        await ConnectAsync(_serverUri.ToString());
+                    }
+                    break;
+                }
                 if (result.MessageType == WebSocketMessageType.Text)
                 {
-                    // Only result.Count bytes are valid; the rest of the buffer holds older data.
-                    string message = Encoding.UTF8.GetString(buffer.Array, 0, result.Count);
+                    // Only result.Count bytes of each part are valid; the rest of the buffer holds
+                    // older data.
+                    using var received = new System.IO.MemoryStream();
+                    received.Write(buffer.Array, 0, result.Count);
+                    while (!result.EndOfMessage)
+                    {
+                        result = await _client.ReceiveAsync(buffer, _cts.Token);
+                        received.Write(buffer.Array, 0, result.Count);
+                    }
+                    string message = Encoding.UTF8.GetString(received.ToArray());
                     // Process the received message on the main thread
                     try
                     {
@@ -279,9 +306,8 @@ public class WebSocketClient : MonoBehaviour
                                     UnityMainThreadDispatcher.Instance().Enqueue(async () => 
                                     {
                                         
-                                        // A null active window makes this foreach throw inside the
-                                        // queued handler.
-                                        foreach (var window in activeWindow?.actionWindows)
+                                        // With no active window there are no action windows to close.
+                                        foreach (var window in activeWindow?.actionWindows ?? new List<WindowEntity>())
                                         {
                                             window.controlWindow.CloseWindow();
                                         }
@@ -296,7 +322,7 @@ public class WebSocketClient : MonoBehaviour
                                     break;
                                 case "SEARCH":
                                     UnityMainThreadDispatcher.Instance().Enqueue(async () => {
-                                        foreach (var window in activeWindow?.actionWindows)
+                                        foreach (var window in activeWindow?.actionWindows ?? new List<WindowEntity>())
                                         {
                                             window.controlWindow.CloseWindow();
                                         }
@@ -375,8 +401,8 @@ public class WebSocketClient : MonoBehaviour
                     Debug.LogError("Failed to track WebSocket receive error: " + trackEx.Message);
                 }
                 
-                // Attempt reconnection if it's a connection error
-                if (_autoReconnect && _serverUri != null)
+                // Attempt reconnection if it's a connection error, unless Disconnect cancelled it
+                if (_autoReconnect && _serverUri != null && !_cts.IsCancellationRequested)
                 {
                     Debug.Log("WebSocket error. Attempting to reconnect...");
                     await ConnectAsync(_serverUri.ToString());
@@ -402,8 +428,8 @@ public class WebSocketClient : MonoBehaviour
                 // new receive loop.
                 if (_client != null && _client.State == WebSocketState.Open) continue;
                 
-                // Attempt reconnection for unexpected errors
-                if (_autoReconnect && _serverUri != null)
+                // Attempt reconnection for unexpected errors, unless Disconnect cancelled it
+                if (_autoReconnect && _serverUri != null && !_cts.IsCancellationRequested)
                 {
                     Debug.Log("Unexpected WebSocket error. Attempting to reconnect...");
                     await ConnectAsync(_serverUri.ToString());
@@ -414,8 +440,8 @@ public class WebSocketClient : MonoBehaviour
     }
 
     /// <summary>
-    /// Cancels pending operations and drops the client; the cancelled source is replaced on the
-    /// next ConnectAsync.
+    /// Cancels pending operations and drops the client, and the receive loop does not reconnect;
+    /// the cancelled source is replaced on the next ConnectAsync.
     /// </summary>
     public void Disconnect()
     {

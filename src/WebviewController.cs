@@ -7,7 +7,8 @@ public class WebviewController : MonoBehaviour
     public int[] contentResolution;
     public WindowEntity windowEntity;
     public WebViewPrefab webViewPrefab;
-    private bool isWebviewActive = false;
+    // Starts as the prefab does, with clicking, hovering and scrolling enabled.
+    private bool isWebviewActive = true;
 
     void Awake()
     {

@@ -48,6 +48,16 @@ public class StartupTests
             RunUntil(() => request.IsCompleted);
             Assert.True(request.IsFaulted);
             Assert.Contains(Logs, l => l.StartsWith("HTTP Request failed"));
+
+            // A 2xx answer that is no JSON-RPC response fails the caller too, instead of leaving it waiting.
+            using var listener = new System.Net.HttpListener();
+            listener.Prefixes.Add($"http://localhost:{FreePort()}/");
+            listener.Start();
+            _ = listener.GetContextAsync().ContinueWith(t => t.Result.Response.Close("ok"u8.ToArray(), false));
+            node._appstoreApiUrl = listener.Prefixes.Single();
+            Host.OnFrameThread(() => request = node.SendJsonRpcRequestAsync("appstore_get_published_apps"));
+            RunUntil(() => request.IsCompleted);
+            Assert.True(request.IsFaulted);
         }
         finally
         {

@@ -33,6 +33,11 @@ public class WebSocketTests
         Notify(new { action = "init", id = "portfolio-7" });
 
         RunUntil(() => window.websocketId == "portfolio-7");
+
+        // A message longer than the client's 1024-byte buffer is read whole.
+        string longId = "portfolio-" + new string('7', 1500);
+        Notify(new { action = "init", id = longId });
+        RunUntil(() => window.websocketId == longId);
     }
 
     [Fact]
@@ -86,9 +91,13 @@ public class WebSocketTests
     }
 
     [Fact]
-    public void ClientReconnectsWithGrowingDelaysWhenServiceComesBack()
+    public void ClientReconnectsWithGrowingDelaysWhenServiceComesBackOrClosesAndStaysDisconnectedAfterDisconnect()
     {
         Start();
+        Service.CloseSockets();
+        RunUntil(() => Logs.Count(l => l == "WebSocket connected successfully.") == 2);
+        // The close was answered, so the service has let the old subscription go.
+        RunUntil(() => (int)Store.Handle("notify", null)["sent"] == 0, 1);
         Service.DisposeAsync().AsTask().Wait();
         try
         {
@@ -99,6 +108,11 @@ public class WebSocketTests
         {
             Service = AppStoreService.StartAsync(Url, Store).Result;
         }
-        RunUntil(() => Logs.Count(l => l == "WebSocket connected successfully.") == 2, 15);
+        RunUntil(() => Logs.Count(l => l == "WebSocket connected successfully.") == 3, 15);
+
+        Host.OnFrameThread(UnityEngine.Object.FindFirstObjectByType<WebSocketClient>().Disconnect);
+        RunUntil(() => Logs.Any(l => l.StartsWith("Unexpected error in WebSocket receive loop") || l.StartsWith("WebSocket error")));
+        Frames(30);
+        Assert.Equal(3, Logs.Count(l => l == "WebSocket connected successfully."));
     }
 }

@@ -62,6 +62,7 @@ public class WindowTests
         Assert.Same(gameManager.workspaceController.currentWorkspace, window.transform.parent.gameObject);
         Assert.Equal(localZ, window.transform.localPosition.z, 4);
         Assert.Equal(ControlWindowState.Default, window.controlWindow.controlWindowUi.controlWindowState);
+        Assert.False(window.webviewController.webViewPrefab.ClickingEnabled);
         RunUntil(() => SavedSettings(gameManager, window)?.GetProperty("position")[0].GetSingle() == window.transform.position.x);
     }
 
@@ -142,6 +143,25 @@ public class WindowTests
         Mouse.current.position.Set(new Vector2(5, 5));
         Frames(1);
         Assert.Equal(ui.selectedIcons[2], ui.buttons[2].image.sprite);
+
+        // Another window's header, hovered straight after this one and then left, ends with default icons
+        // while this one, still active, gets its selected icons back.
+        WindowEntity other = OpenWindow();
+        ControlWindowUi otherUi = other.controlWindow.controlWindowUi;
+        PointAt(window.controlWindow.transform.position);
+        Frames(1);
+        PointAt(other.controlWindow.transform.position);
+        Frames(1);
+        Assert.Equal(ControlWindowState.Hovered, otherUi.controlWindowState);
+        Assert.Equal(ControlWindowState.Selected, ui.controlWindowState);
+        Mouse.current.position.Set(new Vector2(5, 5));
+        Frames(1);
+        Assert.Equal(ControlWindowState.Default, otherUi.controlWindowState);
+        PointAt(other.controlWindow.transform.position);
+        Frames(1);
+        PointAt(window.controlWindow.transform.position);
+        Frames(1);
+        Assert.Equal(ControlWindowState.Default, otherUi.controlWindowState);
     }
 
     [Fact]

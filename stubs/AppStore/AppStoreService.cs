@@ -203,6 +203,12 @@ public class AppStoreService : IAsyncDisposable
 
     public Task WaitForShutdownAsync() => app.WaitForShutdownAsync();
 
+    /// <summary>Ends every open WebSocket with a closing handshake, as a service that closes a connection does.</summary>
+    public void CloseSockets()
+    {
+        lock (sockets) sockets.ForEach(s => s.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "closed by the service", CancellationToken.None).Wait());
+    }
+
     async Task HandleRpc(HttpContext context)
     {
         var response = new JsonObject { ["jsonrpc"] = "2.0" };

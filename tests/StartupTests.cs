@@ -14,6 +14,8 @@ public class StartupTests
     public void StartUpSubscribesInstallsUpdatesStartsAppsInFirstWorkspaceAndSetsButton()
     {
         GameManager gameManager = Start();
+        // The window loader's workspace request is not awaited by start-up, so it may still be on its way.
+        RunUntil(() => { lock (Store) return Store.Calls.Count(c => c == "app_get_workspaces") == 2; });
 
         string[] calls = Store.Calls.ToArray();
         string[] order = { "subscribe", "appstore_get_published_apps", "app_install", "app_update", "app_start" };

@@ -9,24 +9,24 @@ public class HeaderEntity : MonoBehaviour
 {
 
     public TMP_InputField title;
-    public ControlWindow controlWindowUi;
+    public ControlWindow controlWindow;
 
     async public void Start()
     {
         // Only windows tagged "Window" get the rename listener.
-        if (controlWindowUi.windowEntity.CompareTag("Window")) {
+        if (controlWindow.windowEntity.CompareTag("Window")) {
             title.onEndEdit.AddListener(async (string input) =>
                 {
                 // Unchanged titles skip the save request.
-                if (input != controlWindowUi.windowEntity.windowSettings.title)
+                if (input != controlWindow.windowEntity.windowSettings.title)
                     {
                         // Rebuilds the settings from the current transform and header text with
                         // the first workspace's id; empty strings keep the existing appId, guid
                         // and url.
-                        controlWindowUi.windowEntity.SetWindowSettings(controlWindowUi.windowEntity, 
-                                                                       controlWindowUi.windowEntity.gameManager.initHttp.workspaces[0].Id, 
-                                                                       "", "", null, "");
-                        await controlWindowUi.windowEntity.gameManager.persistencyManager.queueHttpController.QueueSaveRequest(controlWindowUi.windowEntity);
+                        controlWindow.windowEntity.SetWindowSettings(controlWindow.windowEntity, 
+                                                                     controlWindow.windowEntity.gameManager.initHttp.workspaces[0].Id, 
+                                                                     "", "", null, "");
+                        await controlWindow.windowEntity.gameManager.persistencyManager.queueHttpController.QueueSaveRequest(controlWindow.windowEntity);
                     }
                 }
             );

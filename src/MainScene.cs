@@ -170,7 +170,7 @@ public static class MainScene
         }
         controlWindow.windowEntity = windowEntity;
         windowEntity.controlWindow = controlWindow;
-        windowEntity.headerEntity.controlWindowUi = controlWindow;
+        windowEntity.headerEntity.controlWindow = controlWindow;
 
         windowEntity.bodyPanel = Child(window, "Body", Vector3.zero);
         GameObject webView = Child(windowEntity.bodyPanel, "WebView", Vector3.zero);

@@ -50,14 +50,14 @@ public class HttpRequestNode : MonoBehaviour
         });
         try
         {
-            using (UnityWebRequest request1 = new UnityWebRequest(this._appstoreApiUrl, "POST"))
+            using (UnityWebRequest webRequest = new UnityWebRequest(this._appstoreApiUrl, "POST"))
             {
                 byte[] jsonPayloadBytes = Encoding.UTF8.GetBytes(jsonPayload);
-                request1.uploadHandler = new UploadHandlerRaw(jsonPayloadBytes);
-                request1.downloadHandler = new DownloadHandlerBuffer();
-                request1.SetRequestHeader("Content-Type", "application/json");
+                webRequest.uploadHandler = new UploadHandlerRaw(jsonPayloadBytes);
+                webRequest.downloadHandler = new DownloadHandlerBuffer();
+                webRequest.SetRequestHeader("Content-Type", "application/json");
 
-                UnityWebRequestAsyncOperation operation = request1.SendWebRequest();
+                UnityWebRequestAsyncOperation operation = webRequest.SendWebRequest();
 
                 // Yields each frame until the operation is done, instead of blocking the main
                 // thread.
@@ -66,14 +66,14 @@ public class HttpRequestNode : MonoBehaviour
                     await Task.Yield();
                 }
 
-                if (request1.result != UnityWebRequest.Result.Success)
+                if (webRequest.result != UnityWebRequest.Result.Success)
                 {
-                    Debug.LogError("HTTP Request failed: " + request1.error);
+                    Debug.LogError("HTTP Request failed: " + webRequest.error);
 
                     // Track HTTP request failure
                     try
                     {
-                        var requestException = new System.Exception($"HTTP request failed: {request1.error}");
+                        var requestException = new System.Exception($"HTTP request failed: {webRequest.error}");
                         Debug.LogWarning($"{requestException}: HttpRequestError");
                     }
                     catch (System.Exception trackingError)
@@ -81,11 +81,11 @@ public class HttpRequestNode : MonoBehaviour
                         Debug.LogError($"Failed to track HTTP request error: {trackingError.Message}");
                     }
 
-                    tcs.SetException(new System.Exception($"HTTP request failed: {request1.error}"));
+                    tcs.SetException(new System.Exception($"HTTP request failed: {webRequest.error}"));
                 }
                 else
                 {
-                    OnRequestCompleted(request1, request1.downloadHandler.text, request1.responseCode);
+                    OnRequestCompleted(webRequest, webRequest.downloadHandler.text, webRequest.responseCode);
                     // A body that completed no callback fails the caller instead of leaving it waiting.
                     tcs.TrySetException(new System.Exception($"No JSON-RPC response for request ID: {requestId}"));
                 }
@@ -147,11 +147,11 @@ public class HttpRequestNode : MonoBehaviour
                 }
             }
 
-            JsonRpcResponse rpcRequest = JsonSerializer.Deserialize<JsonRpcResponse>(responseText);
-            string id = rpcRequest?.Id;
+            JsonRpcResponse rpcResponse = JsonSerializer.Deserialize<JsonRpcResponse>(responseText);
+            string id = rpcResponse?.Id;
             if (id != null && _callbacks.TryGetValue(id, out RequestCallback callback))
             {
-                callback(rpcRequest);
+                callback(rpcResponse);
                 // Removed after the callback runs, so a repeated response with the same id falls
                 // through to the warning below.
                 _callbacks.Remove(id);

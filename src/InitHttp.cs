@@ -126,15 +126,15 @@ public class InitHttp : MonoBehaviour
 
                                     // Http request to install an app
                                     // Wait while completing request
-                                    JsonRpcResponse appResUpdate =
+                                    JsonRpcResponse appResInstall =
                                         await httpRequestNode.SendJsonRpcRequestAsync
                                         ("app_install", installAppPayload);
 
-                                    Debug.Log("app_install: " + JsonSerializer.Serialize(appResUpdate) + " \n");
+                                    Debug.Log("app_install: " + JsonSerializer.Serialize(appResInstall) + " \n");
 
                                     // Throws if the response has no Result, for example an RPC
                                     // error reply, so that failure also reaches the catch.
-                                    JsonElement appObj = appResUpdate.Result.Data;
+                                    JsonElement appObj = appResInstall.Result.Data;
 
                                     var appStatus = appObj.GetProperty("status").GetString();
 
@@ -259,8 +259,7 @@ public class InitHttp : MonoBehaviour
         workspaces = Workspace.GetWorkspaces(response.Result.Data);
         // Guid.Parse throws on any workspace id that is not a valid GUID. Sorting by GUID makes
         // the order, and so workspaces[0], stable between runs.
-        var sortedWorkspaces = workspaces.OrderBy(w => Guid.Parse(w.Id)).ToList();
-        workspaces = sortedWorkspaces;
+        workspaces = workspaces.OrderBy(w => Guid.Parse(w.Id)).ToList();
 
         Debug.Log(JsonSerializer.Serialize(response) + "\n");
 

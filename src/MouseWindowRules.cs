@@ -12,7 +12,7 @@ public class MouseWindowRules : MonoBehaviour
     private CameraController cameraController;
     private GameManager gameManager;
     private Ray ray;
-    private int borderMask;
+    private int headerBorderMask;
     private float timeThreshold = 0.5f;
     private float lastTapTime;
     private float positionZ;
@@ -26,8 +26,7 @@ public class MouseWindowRules : MonoBehaviour
     {
         gameManager = GetComponent<GameManager>();
         cameraController = GameObject.FindWithTag("Player").GetComponent<CameraController>();
-        gameManager = GetComponent<GameManager>();
-        borderMask = LayerMask.GetMask("Header");
+        headerBorderMask = LayerMask.GetMask("Header");
     }
 
     async void Update()
@@ -39,7 +38,7 @@ public class MouseWindowRules : MonoBehaviour
         {
             if (Mouse.current.leftButton.wasPressedThisFrame && gameManager.cursorController.isDefaultCursor)
             {
-                if (Physics.Raycast(ray, out RaycastHit hit, Mathf.Infinity, borderMask) && hit.collider.CompareTag("Header"))
+                if (Physics.Raycast(ray, out RaycastHit hit, Mathf.Infinity, headerBorderMask) && hit.collider.CompareTag("Header"))
                 {
                     // Returning here skips the drag block for the press frame; dragging starts
                     // moving on the next frame, after the offsets are taken.
@@ -188,7 +187,7 @@ public class MouseWindowRules : MonoBehaviour
         float gapTimeBetweenTaps = Time.time - lastTapTime;
         // Two presses 0.5 s or less apart count as a double click; the second press also becomes
         // the start of the next gap.
-        isDoubleClick = gapTimeBetweenTaps <= timeThreshold ? true : false;
+        isDoubleClick = gapTimeBetweenTaps <= timeThreshold;
         lastTapTime = Time.time;
     }
 }

@@ -342,10 +342,9 @@ public class WebSocketClient : MonoBehaviour
                                             foreach (var window in actionWindows) {
                                                 if (window.gameObject.activeInHierarchy && window != activeWindow ) {
 
-                                                    var actionWindow = window as WindowEntity;
-                                                    if (actionWindow.websocketId == id && actionWindow.name.ToString().Contains(title)) {
+                                                    if (window.websocketId == id && window.name.Contains(title)) {
 
-                                                        actionWindow.controlWindow.CloseWindow();
+                                                        window.controlWindow.CloseWindow();
                                                     }
                                                 }
                                             }

@@ -10,8 +10,8 @@ using Vuplex.WebView;
 /// </summary>
 public class CameraController : MonoBehaviour
 {
-    private Ray ray; //ray for raycasting the border of each window
-    int borderMask; //stores the webview & border layer locations
+    private Ray ray; //ray for raycasting the webview of each window
+    int webviewMask; //stores the webview layer
     GameManager gameManager; //access the gamemanager class for scripts
     PlayerInputAction inputActions; //the new input system
     [HideInInspector]
@@ -101,7 +101,7 @@ public class CameraController : MonoBehaviour
         targetPosition = transform.position;
 
         //Webview mask initialization
-        borderMask = LayerMask.GetMask("Webview");
+        webviewMask = LayerMask.GetMask("Webview");
 
         //Start trackpad plugin
         StartTrackpadPlugin();
@@ -128,9 +128,9 @@ public class CameraController : MonoBehaviour
         if (!gameManager.controlHeaderState.isFullScreen)
         {
             // Fullscreen skips all camera input, so a window in fullscreen never moves the camera.
-            ray = mainCamera!.ScreenPointToRay(Input.mousePosition);
+            ray = mainCamera.ScreenPointToRay(Input.mousePosition);
 
-            if (Physics.Raycast(ray, out RaycastHit hit, float.PositiveInfinity, borderMask) &&
+            if (Physics.Raycast(ray, out RaycastHit hit, float.PositiveInfinity, webviewMask) &&
                 gameManager.activeWindow != null &&
                 (gameManager.trackpadWindowRules.activeWindow != null ||
                  gameManager.mouseWindowRules.activeWindow != null))
@@ -417,7 +417,7 @@ public class CameraController : MonoBehaviour
         {
             if (hit.collider.CompareTag("Ground"))
             {
-                return new Vector3(hit.point.x, hit.point.y, hit.point.z);
+                return hit.point;
             }
 
         }

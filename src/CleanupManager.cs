@@ -17,8 +17,7 @@ public class CleanupManager : MonoBehaviour
     /// </summary>
     private float quitDelay = 1.5f;
 
-    private
-    void Start()
+    private void Start()
     {
         // This overwrites any reference assigned in the inspector with the component on this same
         // object.

@@ -129,7 +129,7 @@ public class ControlWindow : MonoBehaviour
         // them.
         foreach (Transform child in windowEntity.headerEntity.transform)
         {
-            child.transform.localScale = uiScale;
+            child.localScale = uiScale;
         }
     }
 }

@@ -52,9 +52,8 @@ public class PortalTeleporter : MonoBehaviour
 
     private void HandleZoomOut()
     {
-        var worldspace = workspaceController.currentWorkspace;
         // Save player position
-        worldspace.GetComponent<WorkspaceEntity>().lastCameraPosition
+        workspaceController.currentWorkspace.GetComponent<WorkspaceEntity>().lastCameraPosition
             = new Vector3(portalEntity.portalWorkspace.transform.position.x - cameraController.targetPosition.x,
                           portalEntity.portalWorkspace.transform.position.y - cameraController.targetPosition.y,
                           0);

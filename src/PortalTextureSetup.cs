@@ -25,7 +25,7 @@ public class PortalTextureSetup : MonoBehaviour
             // held.
             portalCamera.targetTexture.Release();
         }
-        portalCamera.targetTexture = new RenderTexture(UnityEngine.Display.main.systemWidth, UnityEngine.Display.main.systemHeight, 24);
+        portalCamera.targetTexture = new RenderTexture(Display.main.systemWidth, Display.main.systemHeight, 24);
         // Writing materials[0] uses a per-renderer copy of the material, so other portals keep
         // their own textures.
         rendererPlane.materials[0].mainTexture = portalCamera.targetTexture;

@@ -198,7 +198,7 @@ public class TrackpadWindowRules : MonoBehaviour
             && !isDoubleTap 
             && activeWindow.transform.parent.CompareTag("Player"))
         {
-            Vector3 rayOrigin = new Vector3(activeWindow.transform.position.x, activeWindow.transform.position.y, activeWindow.transform.position.z);
+            Vector3 rayOrigin = activeWindow.transform.position;
             Vector3 rayDirection = -activeWindow.transform.forward;
             Debug.DrawRay(rayOrigin, rayDirection * 100, Color.red);
             if (Physics.Raycast(rayOrigin, rayDirection, out RaycastHit hit, 100) 

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -17,19 +16,15 @@ public class LoadWindowController : MonoBehaviour
     }
 
     /// <summary>
-    /// Fetches the workspaces itself, takes the first by GUID order as InitHttp does, and opens each
-    /// saved window still marked loaded with its position, scale, title and url.
+    /// Fetches the workspaces through InitHttp without starting apps, takes the first by GUID order,
+    /// and opens each saved window still marked loaded with its position, scale, title and url.
     /// </summary>
     public async Task LoadWorkspacesWithApps()
     {
         try
         {
-            var payload = new GetWorkspacePayload
-            {
-                Workspace = new GetWorkspace { Traceparent = Guid.NewGuid().ToString() }
-            };
-            JsonRpcResponse response = await gameManager.initHttp.httpRequestNode.SendJsonRpcRequestAsync("app_get_workspaces", payload);
-            Workspace workspace = Workspace.GetWorkspaces(response.Result.Data).OrderBy(w => Guid.Parse(w.Id)).First();
+            await gameManager.initHttp.GetAllWorkspace(false);
+            Workspace workspace = gameManager.initHttp.workspaces[0];
             foreach (UpdateAppState state in workspace.WindowStates)
             {
                 if (state.Settings is JsonElement element && element.ValueKind == JsonValueKind.Object)

@@ -131,10 +131,11 @@ public class AppStore
         return new JsonObject { ["id"] = id, ["status"] = status };
     }
 
-    public long Subscribe(WebSocket socket)
+    /// <summary>Notifications share the socket's send lock with its replies, so no two sends overlap.</summary>
+    public long Subscribe(WebSocket socket, SemaphoreSlim sendLock)
     {
         lock (this) Calls.Add("subscribe");
-        lock (subscribers) return (subscribers[socket] = (++nextSubscription, new SemaphoreSlim(1))).Number;
+        lock (subscribers) return (subscribers[socket] = (++nextSubscription, sendLock)).Number;
     }
 
     public void Unsubscribe(WebSocket socket)
@@ -249,7 +250,7 @@ public class AppStoreService : IAsyncDisposable
                 if (received.MessageType == WebSocketMessageType.Close) break;
                 JsonNode request = JsonNode.Parse(Encoding.UTF8.GetString(buffer, 0, received.Count));
                 var reply = new JsonObject { ["jsonrpc"] = "2.0", ["id"] = request["id"]?.DeepClone() };
-                if ((string)request["method"] == "subscribe") reply["result"] = Store.Subscribe(socket);
+                if ((string)request["method"] == "subscribe") reply["result"] = Store.Subscribe(socket, sendLock);
                 else reply["error"] = new JsonObject { ["code"] = -32601, ["message"] = "Method not found" };
                 await AppStore.Send(socket, sendLock, reply.ToJsonString());
             }
